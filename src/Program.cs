@@ -111,12 +111,13 @@ namespace dual_connector_cli
             }
 
             // Waits up to 180000 ms, three minutes, for the terminal's reply. A nonzero result is
-            // only printed, and the response file is still written from whatever the reply packet
-            // holds.
+            // printed and makes the process exit with code 1; the response file is still written
+            // from whatever the reply packet holds.
             int hrExchange = dcLink.Exchange(ref packet, ref responsePacket, 180000);
             if (hrExchange != 0)
             {
                 Console.WriteLine(string.Format("Exchange:{0}-{1}", hrExchange, dcLink.ErrorDescription));
+                Environment.ExitCode = 1;
             }
 
             // Overwrites any existing file at responsePath. Dispose is skipped if an earlier step

@@ -74,11 +74,13 @@ public class ProgramTests
     }
 
     [Fact]
-    public void UnknownOperationIsSentAndItsFailurePrinted()
+    public void UnknownOperationIsSentAndItsFailureReported()
     {
         var request = Request("refund");
 
         Assert.StartsWith("Exchange:", Run(request));
+        Assert.Equal(1, Environment.ExitCode);
+        Environment.ExitCode = 0;
         Assert.Equal(0, Reply(request["responsePath"])["OperationCode"]);
     }
 
